@@ -104,7 +104,7 @@ namespace BogUp {
         public int ProcessorValue
         {
             get { return ProcessorHistory[ProcessorIndex]; }
-            set { ProcessorIndex = (ProcessorIndex + 1) % ProcessorHistory.Length; ProcessorHistory[ProcessorIndex] = value; }
+            set { ProcessorIndex = (ProcessorIndex + 1) % ProcessorHistory.Length; ProcessorHistory[ProcessorIndex] = value; ProcessorMemoryIndex = -1; }
         }
 
         private int[] HarddiskHistory = new int[5];
@@ -112,7 +112,7 @@ namespace BogUp {
         public int HarddiskValue
         {
             get { return HarddiskHistory[HarddiskIndex]; }
-            set { HarddiskIndex = (HarddiskIndex + 1) % HarddiskHistory.Length; HarddiskHistory[HarddiskIndex] = value; }
+            set { HarddiskIndex = (HarddiskIndex + 1) % HarddiskHistory.Length; HarddiskHistory[HarddiskIndex] = value; HarddiskMemoryIndex = -1; }
         }
 
         private int[] NetworkHistory = new int[5];
@@ -120,7 +120,7 @@ namespace BogUp {
         public int NetworkValue
         {
             get { return NetworkHistory[NetworkIndex]; }
-            set { NetworkIndex = (NetworkIndex + 1) % NetworkHistory.Length; NetworkHistory[NetworkIndex] = value; }
+            set { NetworkIndex = (NetworkIndex + 1) % NetworkHistory.Length; NetworkHistory[NetworkIndex] = value; NetworkMemoryIndex = -1; }
         }
 
         private int ProcessorMemoryIndex;
@@ -344,7 +344,7 @@ namespace BogUp {
 
         public void Close()
         {
-            Fstream.Close();
+            Cstream.Close();
         }
 
         public static string EncryptString(string text)

@@ -47,7 +47,7 @@ namespace BogUp
 
             // Same one-minute window and LastRun rule as the weekly schedule.
             return (planedDate < DateTime.Now) && (planedDate.AddMinutes(1) > DateTime.Now)
-                && ((planedDate < bTask.LastRun) && (planedDate.AddMinutes(1) > bTask.LastRun) == false);
+                && (((planedDate < bTask.LastRun) && (planedDate.AddMinutes(1) > bTask.LastRun)) == false);
 
           
         }

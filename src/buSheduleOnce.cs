@@ -36,7 +36,7 @@ namespace BogUp
             // Fires in the one minute after Time unless LastRun already falls in that minute; if
             // that minute is missed the job never runs.
             return (Time < DateTime.Now) && (Time.AddMinutes(1) > DateTime.Now)
-                && ((Time < bTask.LastRun) && (Time.AddMinutes(1) > bTask.LastRun) == false);
+                && (((Time < bTask.LastRun) && (Time.AddMinutes(1) > bTask.LastRun)) == false);
         }
 
     }

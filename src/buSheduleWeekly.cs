@@ -72,7 +72,7 @@ namespace BogUp
             if ((DaysInWeek & (int)(Math.Pow(2, day))) == 0)
                 return false;
             return (planedDate < DateTime.Now) && (planedDate.AddMinutes(1) > DateTime.Now)
-                && ((planedDate < bTask.LastRun) && (planedDate.AddMinutes(1) > bTask.LastRun) == false);
+                && (((planedDate < bTask.LastRun) && (planedDate.AddMinutes(1) > bTask.LastRun)) == false);
 
 
 
