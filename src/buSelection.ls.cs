@@ -71,8 +71,8 @@ namespace BogUp {
                 string s = crt.ToString();
                 if (s == "*") s = "(.*)";
                 else if (s == "?") s = "(.{1})";
-                else if (s == ".") s = "\\" + s;
                 else if (s == ",") s = ")|(";
+                else s = Regex.Escape(s);
                 regex += s;
             }
             regex += ")";
@@ -289,7 +289,8 @@ namespace BogUp {
 
         public void ActualAddCopySize(long size, long zipSize, long fileSize)
         {
-            ActualFilesSize += (double)(size * fileSize / zipSize) / DestinantionsCount;
+            if (zipSize == 0) return;
+            ActualFilesSize += (double)size * fileSize / zipSize / DestinantionsCount;
         }
 
         public int GetCountProgress()
@@ -427,7 +428,7 @@ namespace BogUp {
 
             PasswordDeriveBytes keygen = new PasswordDeriveBytes(password, Salt);
 
-            FileStream fileOut = new FileStream(newFile, FileMode.OpenOrCreate, FileAccess.Write);
+            FileStream fileOut = new FileStream(newFile, FileMode.Create, FileAccess.Write);
             FileStream fileIn = new FileStream(file, FileMode.Open, FileAccess.Read);
 
             Rijndael alg = Rijndael.Create();
@@ -438,12 +439,19 @@ namespace BogUp {
 
             byte[] buffer = new byte[4096];
             int a;
-            do{
-                a = fileIn.Read(buffer, 0, buffer.Length);
-                cs.Write(buffer, 0, a);
-            } while (a > 0);
-            cs.Close();
-            fileIn.Close();
+            try
+            {
+                do{
+                    a = fileIn.Read(buffer, 0, buffer.Length);
+                    cs.Write(buffer, 0, a);
+                } while (a > 0);
+                cs.Close();
+            }
+            finally
+            {
+                fileIn.Close();
+                fileOut.Close();
+            }
 
             File.Delete(file);
             File.Move(newFile, file);
@@ -552,7 +560,14 @@ namespace BogUp {
             textReader.XmlResolver = null;
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(textReader);
+            try
+            {
+                doc.Load(textReader);
+            }
+            finally
+            {
+                textReader.Close();
+            }
 
             System.Xml.XmlNode mainnode = doc.GetElementsByTagName("BogupContinueFile")[0];
 
@@ -603,7 +618,6 @@ namespace BogUp {
                         }
 	        }
 
-            textReader.Close();
             File.Delete(path);
             return result;
         }

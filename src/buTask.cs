@@ -141,7 +141,14 @@ namespace BogUp
             xmlReader.XmlResolver = null;
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
-            xmlDoc.Load(xmlReader);
+            try
+            {
+                xmlDoc.Load(xmlReader);
+            }
+            finally
+            {
+                xmlReader.Close();
+            }
 
             // Throws if the file has no BogupTaskFile element. Missing elements inside Main keep
             // the field defaults.
@@ -269,7 +276,6 @@ namespace BogUp
                 }
             }
             Filename = fileName;
-            xmlReader.Close();
         }
 
         string CypherString(string s)
