@@ -13,7 +13,7 @@ namespace BogUp
         public const int DIRECTORY = 0;
         public const int FTP= 1;
 
-        public int Type = 0;
+        public int Type = DIRECTORY;
         public string Directory = "";
         public string FtpHost = "";
         public string FtpUsername = "";

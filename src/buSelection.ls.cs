@@ -470,7 +470,7 @@ namespace BogUp {
     class buBackupStats
     {
         public bool Continue_Active = false;
-        public int Continue_State = 0;
+        public int Continue_State = TO_SAVE;
         public string Continue_TaskName = "";
         public string Continue_Directory = "";
         public string Continue_Filename = "";
@@ -633,11 +633,11 @@ namespace BogUp {
             string t = "";
             switch (Stat_BackupType)
             {
-                case 0: t = "normal & incremental"; break;
-                case 1: t = "normal"; break;
-                case 2: t = "copy"; break;
-                case 3: t = "incremental"; break;
-                case 4: t = "differencial"; break;
+                case buTask.NORM_INC_BACKUP: t = "normal & incremental"; break;
+                case buTask.NORMAL_BACKUP: t = "normal"; break;
+                case buTask.COPY_BACKUP: t = "copy"; break;
+                case buTask.INCREMENTAL_BACKUP: t = "incremental"; break;
+                case buTask.DIFFERENCIAL_BACKUP: t = "differencial"; break;
             }
             input = input.Replace("%TYPE%", t);
             input = input.Replace("%ENCRYPTED%", Stat_Encrypted ? "true" : "false");
