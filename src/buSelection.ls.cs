@@ -501,9 +501,7 @@ namespace BogUp {
         {
             string path = directory + "\\continue.ini";
 
-            System.Xml.XmlTextWriter textWriter = null;
-
-            textWriter = new System.Xml.XmlTextWriter(path, null);
+            System.Xml.XmlTextWriter textWriter = new System.Xml.XmlTextWriter(path, null);
             textWriter.Formatting = System.Xml.Formatting.Indented;
 
             textWriter.WriteStartDocument(false);

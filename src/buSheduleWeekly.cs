@@ -12,13 +12,13 @@ namespace BogUp
         /// </summary>
         public enum SheduleWeeklyDay
         {
-            Monday =  (int)(1 << 0),
-            Tuesday = (int)(1 << 1),
-            Wednesday = (int)(1 << 2),
-            Thursday = (int)(1 << 3),
-            Friday = (int)(1 << 4),
-            Saturday = (int)(1 << 5),
-            Sunday = (int)(1 << 6)
+            Monday = 1 << 0,
+            Tuesday = 1 << 1,
+            Wednesday = 1 << 2,
+            Thursday = 1 << 3,
+            Friday = 1 << 4,
+            Saturday = 1 << 5,
+            Sunday = 1 << 6
         }
         public int DaysInWeek;
         public DateTime TimeInDay = new DateTime(1, 1, 1, 0, 0, 0);
@@ -51,7 +51,7 @@ namespace BogUp
             {
                 // Item i of the list box must match bit i, so the items have to run Monday to
                 // Sunday.
-                checkedListBox1.SetItemChecked(i, ((DaysInWeek & (int)(Math.Pow(2, i))) > 0));
+                checkedListBox1.SetItemChecked(i, ((DaysInWeek & (int)Math.Pow(2, i)) > 0));
             }
         }
 
@@ -68,8 +68,8 @@ namespace BogUp
 
             // DayOfWeek counts Sunday as 0; adding 6 and taking mod 7 makes Monday 0 and Sunday 6,
             // matching the bit order.
-            int day = ((int)(planedDate.DayOfWeek + 6) % 7);	// nech nedelu znazorni ako 6 a nie 0
-            if ((DaysInWeek & (int)(Math.Pow(2, day))) == 0)
+            int day = (int)(planedDate.DayOfWeek + 6) % 7;	// nech nedelu znazorni ako 6 a nie 0
+            if ((DaysInWeek & (int)Math.Pow(2, day)) == 0)
                 return false;
             return (planedDate < DateTime.Now) && (planedDate.AddMinutes(1) > DateTime.Now)
                 && (((planedDate < bTask.LastRun) && (planedDate.AddMinutes(1) > bTask.LastRun)) == false);

@@ -45,10 +45,9 @@ namespace BogUp
 
         public void SaveToFile()
         {
-            XmlTextWriter writer = null;
             // Passing null as the encoding makes the writer use UTF-8. Filename must already be
             // set, for example by GenerateFileName or LoadFromFile.
-            writer = new XmlTextWriter(Filename, null);
+            XmlTextWriter writer = new XmlTextWriter(Filename, null);
             writer.Formatting = Formatting.Indented;
             //start document
             writer.WriteStartDocument(false);
@@ -89,8 +88,8 @@ namespace BogUp
 
                 writer.WriteStartElement("BackupDirectory");
                 writer.WriteAttributeString("Path", s);
-                writer.WriteAttributeString("State", (bbs.State) ? "1" : "0");
-                writer.WriteAttributeString("VersionsLimit", (bbs.VersionsLimit).ToString());
+                writer.WriteAttributeString("State", bbs.State ? "1" : "0");
+                writer.WriteAttributeString("VersionsLimit", bbs.VersionsLimit.ToString());
                 writer.WriteAttributeString("GoodFileMasks", bbs.GoodFileMasks);
                 writer.WriteAttributeString("BadFileMasks", bbs.BadFileMasks);
                 writer.WriteEndElement();
@@ -227,7 +226,7 @@ namespace BogUp
                             tl.VersionsLimit = int.Parse(xn3.Attributes["VersionsLimit"].Value);
                             tl.GoodFileMasks = xn3.Attributes["GoodFileMasks"].Value;
                             tl.BadFileMasks= xn3.Attributes["BadFileMasks"].Value;
-                            BackupDirectoryList.Add(xn3.Attributes["Path"].Value.ToString(), tl);
+                            BackupDirectoryList.Add(xn3.Attributes["Path"].Value, tl);
                         }
                     }
                 }
@@ -296,11 +295,9 @@ namespace BogUp
                 // returns early.
                 if (s == "") return "";
 
-                string[] spl = s.Split(',');
-                foreach (string ss
-                    in spl)
+                foreach (string ss in s.Split(','))
                 {
-                    ret += (char)(int.Parse(ss));
+                    ret += (char)int.Parse(ss);
                 }
             }
             else
