@@ -57,13 +57,13 @@ namespace BogUp {
         private string RegexFromFileMask(string filemask)
         {
             filemask = filemask.Trim();
-            string foo = filemask;
+            string before;
             do
             {
-                foo = filemask;
+                before = filemask;
                 filemask = filemask.Replace(" ,", ",");
                 filemask = filemask.Replace(", ", ",");
-            } while (foo != filemask);
+            } while (before != filemask);
             
             string regex = "(";
             foreach (char crt in filemask)
@@ -266,7 +266,7 @@ namespace BogUp {
 
     public class buProgressInfo
     {
-        private int DestinantionsCount;
+        private int DestinationsCount;
 
         public long GlobalFilesCount;
         public long GlobalFilesSize;
@@ -275,7 +275,7 @@ namespace BogUp {
 
         public buProgressInfo(int destinationsCount)
         {
-            DestinantionsCount = destinationsCount + 1;
+            DestinationsCount = destinationsCount + 1;
             GlobalFilesCount = 0;
             GlobalFilesSize = 0;
             ActualFilesCount = 0;
@@ -284,13 +284,13 @@ namespace BogUp {
 
         public void ActualAddZipSize(long size)
         {
-            ActualFilesSize += (double)size / DestinantionsCount;
+            ActualFilesSize += (double)size / DestinationsCount;
         }
 
         public void ActualAddCopySize(long size, long zipSize, long fileSize)
         {
             if (zipSize == 0) return;
-            ActualFilesSize += (double)size * fileSize / zipSize / DestinantionsCount;
+            ActualFilesSize += (double)size * fileSize / zipSize / DestinationsCount;
         }
 
         public int GetCountProgress()
@@ -438,13 +438,13 @@ namespace BogUp {
             CryptoStream cs = new CryptoStream(fileOut, encrypt ? alg.CreateEncryptor() : alg.CreateDecryptor(), CryptoStreamMode.Write);
 
             byte[] buffer = new byte[4096];
-            int a;
+            int bytesRead;
             try
             {
                 do{
-                    a = fileIn.Read(buffer, 0, buffer.Length);
-                    cs.Write(buffer, 0, a);
-                } while (a > 0);
+                    bytesRead = fileIn.Read(buffer, 0, buffer.Length);
+                    cs.Write(buffer, 0, bytesRead);
+                } while (bytesRead > 0);
                 cs.Close();
             }
             finally
@@ -603,14 +603,14 @@ namespace BogUp {
                                 foreach (System.Xml.XmlNode nfe in nstat.ChildNodes)
                                     if (nfe.Name == "Error")
                                     {
-                                        string a = "";
-                                        string b = "";
+                                        string message = "";
+                                        string file = "";
                                         foreach (System.Xml.XmlNode ne in nfe.ChildNodes)
                                         {
-                                            if (ne.Name == "File") b = ne.InnerText;
-                                            if (ne.Name == "Message") a = ne.InnerText;
+                                            if (ne.Name == "File") file = ne.InnerText;
+                                            if (ne.Name == "Message") message = ne.InnerText;
                                         }
-                                        if (a != "" && b != "") result.Stat_FilesErrors.Add(new string[]{b, a});
+                                        if (message != "" && file != "") result.Stat_FilesErrors.Add(new string[]{file, message});
                                     }
                                 break;
                         }

@@ -45,13 +45,13 @@ namespace BogUp
             DaysInWeek = Int32.Parse(node.Attributes["DaysInWeek"].Value);
             TimeInDay = DateTime.Parse(node.Attributes["TimeInDay"].Value);
         }
-        public void CheckCheckBoxes(CheckedListBox checkedListBox1)
+        public void CheckCheckBoxes(CheckedListBox daysListBox)
         {
             for (int i = 0; i < 7; i++)
             {
                 // Item i of the list box must match bit i, so the items have to run Monday to
                 // Sunday.
-                checkedListBox1.SetItemChecked(i, ((DaysInWeek & (int)Math.Pow(2, i)) > 0));
+                daysListBox.SetItemChecked(i, ((DaysInWeek & (int)Math.Pow(2, i)) > 0));
             }
         }
 

@@ -219,14 +219,14 @@ namespace BogUp
                     {
                         if (xn3.Name == "BackupDirectory")
                         {
-                            buBackupSelection tl = new buBackupSelection();
+                            buBackupSelection selection = new buBackupSelection();
                             // Every attribute is required here; a missing one makes the indexer
                             // return null and the load throws.
-                            tl.State = (xn3.Attributes["State"].Value == "1");
-                            tl.VersionsLimit = int.Parse(xn3.Attributes["VersionsLimit"].Value);
-                            tl.GoodFileMasks = xn3.Attributes["GoodFileMasks"].Value;
-                            tl.BadFileMasks= xn3.Attributes["BadFileMasks"].Value;
-                            BackupDirectoryList.Add(xn3.Attributes["Path"].Value, tl);
+                            selection.State = (xn3.Attributes["State"].Value == "1");
+                            selection.VersionsLimit = int.Parse(xn3.Attributes["VersionsLimit"].Value);
+                            selection.GoodFileMasks = xn3.Attributes["GoodFileMasks"].Value;
+                            selection.BadFileMasks= xn3.Attributes["BadFileMasks"].Value;
+                            BackupDirectoryList.Add(xn3.Attributes["Path"].Value, selection);
                         }
                     }
                 }
@@ -295,9 +295,9 @@ namespace BogUp
                 // returns early.
                 if (s == "") return "";
 
-                foreach (string ss in s.Split(','))
+                foreach (string code in s.Split(','))
                 {
-                    ret += (char)int.Parse(ss);
+                    ret += (char)int.Parse(code);
                 }
             }
             else
